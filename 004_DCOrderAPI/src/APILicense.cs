@@ -1,0 +1,20 @@
+using System.ComponentModel;
+
+namespace DCOrderAPI
+{
+	public class APILicense:License
+    {
+        private string key;
+        
+        public override string LicenseKey
+        {
+            get
+            {
+                return key;
+            }
+        }
+        public override void Dispose()
+        {
+        }
+    }
+}
