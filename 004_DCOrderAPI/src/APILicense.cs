@@ -6,6 +6,10 @@ namespace DCOrderAPI
     {
         private string key;
         
+        public APILicense(string key)
+        {
+            this.key = key;
+        }
         public override string LicenseKey
         {
             get

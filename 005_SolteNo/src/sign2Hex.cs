@@ -119,7 +119,8 @@ namespace SolteNo
 
             if (notIncludeData == true)
             {
-                RSACryptoServiceProvider csp = (RSACryptoServiceProvider)targetCert.PrivateKey;
+                RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
+                csp.ImportParameters(targetCert.GetRSAPrivateKey().ExportParameters(true));
                 byte[] Passbyte = null;
                 byte[] SignBytes = null;
                 if (algoId == 0)
