@@ -106,9 +106,13 @@ namespace Tests
         public void HeartbeatIsAnsweredAndKeepsTheLinkUp()
         {
             using Link link = new Link();
+            int beats = 0;
+            link.Api.TcpClient.Sended += (s, buffer) => { if (buffer[0] == 0x13) Interlocked.Increment(ref beats); return null; };
             link.Api.TcpClient.HandShakeTime = 1;
             link.Connect();
             Thread.Sleep(3500);
+            // an unanswered beat makes the next one drop the link
+            Assert.True(beats >= 2);
             Assert.True(link.Api.TcpClient.Socket != null && link.Api.TcpClient.Socket.Connected);
         }
 
@@ -164,12 +168,14 @@ namespace Tests
             Assert.True(link.Saw(seq, "ReceivedReply 委託成功 0000"));
             DataRow row = link.Api.ReplyIntegration.SeqData[seq];
 
-            Assert.True(link.Saw(link.Order("5", "B", 100m, 2, "N000000001"), "ReceivedDeleteReply 減量成功 0001"));
-            Assert.Equal((2, 3), (row["DELQTY"], row["NOMATCHQTY"]));
-            Assert.True(link.Saw(link.Order("M", "B", 101m, 5, "N000000001"), "ReceivedReply 改價成功 0006"));
-            Assert.Equal(101m, row["ORDERPRICE"]);
-            Assert.True(link.Saw(link.Order("4", "B", 101m, 0, "N000000001"), "ReceivedDeleteReply 取消成功 0002"));
-            Assert.Equal((5, 0), (row["DELQTY"], row["NOMATCHQTY"]));
+            foreach (var (exec, price, quantity, pending, done) in new[] { ("5", 100m, 2, "減量中", "ReceivedDeleteReply 減量成功 0001"),
+                ("M", 101m, 5, "改價中", "ReceivedReply 改價成功 0006"), ("4", 101m, 0, "取消中", "ReceivedDeleteReply 取消成功 0002") })
+            {
+                string change = link.Order(exec, "B", price, quantity, "N000000001");
+                Assert.True(link.Saw(change, done));
+                Assert.StartsWith("ReceivedOrder " + pending, link.Said(change)[0]);
+            }
+            Assert.Equal((5, 0, 101m), (row["DELQTY"], row["NOMATCHQTY"], row["ORDERPRICE"]));
         }
 
         [Theory]
