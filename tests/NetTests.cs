@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using com.solnobex.net;
 using com.solnobex.nets;
 using Stubs;
@@ -25,17 +26,22 @@ namespace Tests
             Socket peer = listener.AcceptSocket();
             byte[] first = Gateway.Frame(0x40, "AB1230001", new byte[] { 1, 2, 3 }), second = Gateway.Frame(0x13, "AB123", new byte[0]);
             byte[] wire = first.Concat(second).Concat(new byte[] { 7, 8, 9, 10, 11 }).ToArray();
-            foreach (int[] piece in new[] { new[] { 0, 20 }, new[] { 20, 30 }, new[] { 50, 60 }, new[] { 110, wire.Length - 110 } })
+            // the pieces arrive while the reads wait
+            Task sending = Task.Run(() =>
             {
-                peer.Send(wire, piece[0], piece[1], SocketFlags.None);
-                Thread.Sleep(30);
-            }
+                foreach (int[] piece in new[] { new[] { 0, 20 }, new[] { 20, 30 }, new[] { 50, 60 }, new[] { 110, wire.Length - 110 } })
+                {
+                    Thread.Sleep(50);
+                    peer.Send(wire, piece[0], piece[1], SocketFlags.None);
+                }
+            });
             Assert.Equal(first, client.Recv());
             Assert.Equal(second, client.Recv());
             Assert.Equal(new byte[] { 7, 8, 9 }, Parts.ReceiveRawBuffer(3, client.Socket));
             byte[] buffer = new byte[4];
             Parts.ReceiveRawBuffer(buffer, 1, 2, client.Socket);
             Assert.Equal(new byte[] { 0, 10, 11, 0 }, buffer);
+            sending.Wait();
 
             peer.Close();
             Assert.Throws<SocketException>(() => { Parts.ReceiveRawBuffer(1, client.Socket); });
