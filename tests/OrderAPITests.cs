@@ -57,6 +57,16 @@ namespace Tests
         }
 
         /// <summary>
+        /// A new order, once the gateway has placed it.
+        /// </summary>
+        public string Placed(string bs, decimal price, int quantity, string networkId)
+        {
+            string seq = Order("0", bs, price, quantity, networkId);
+            Assert.True(Saw(seq, "ReceivedReply 委託成功 0000"));
+            return seq;
+        }
+
+        /// <summary>
         /// What the ReceivedReturn events of one seq said when raised: action, ORDERSTATUS and STATUSCODE of their row.
         /// </summary>
         public List<string> Said(string seq)
@@ -134,7 +144,7 @@ namespace Tests
             using Link link = new Link();
             link.Connect(register: false);
             link.Api.RegTradeAct(Link.Broker, Link.Act, "");
-            Assert.True(link.Saw(link.Order("0", "B", 100m, 1, "N000000001"), "ReceivedReply 委託成功 0000"));
+            link.Placed("B", 100m, 1, "N000000001");
         }
 
         [Fact]
@@ -152,8 +162,7 @@ namespace Tests
         {
             using Link link = new Link();
             link.Connect();
-            string seq = link.Order("0", "B", 100m, 2, "N000000001");
-            Assert.True(link.Saw(seq, "ReceivedReply 委託成功 0000"));
+            string seq = link.Placed("B", 100m, 2, "N000000001");
             Assert.Equal(new[] { "ReceivedOrder 委託中 STAR", "ReceivedReply 委託成功 0000" }, link.Said(seq));
             DataRow row = link.Api.ReplyIntegration.SeqData[seq];
             Assert.Equal(("00001", 2), (row["ORDERNO"], row["NOMATCHQTY"]));
@@ -164,8 +173,7 @@ namespace Tests
         {
             using Link link = new Link();
             link.Connect();
-            string seq = link.Order("0", "B", 100m, 5, "N000000001");
-            Assert.True(link.Saw(seq, "ReceivedReply 委託成功 0000"));
+            string seq = link.Placed("B", 100m, 5, "N000000001");
             DataRow row = link.Api.ReplyIntegration.SeqData[seq];
 
             foreach (var (exec, price, quantity, pending, done) in new[] { ("5", 100m, 2, "減量中", "ReceivedDeleteReply 減量成功 0001"),
@@ -185,8 +193,7 @@ namespace Tests
         {
             using Link link = new Link(encode);
             link.Connect();
-            string buy = link.Order("0", "B", 100m, 2, "N000000001");
-            Assert.True(link.Saw(buy, "ReceivedReply 委託成功 0000"));
+            string buy = link.Placed("B", 100m, 2, "N000000001");
             string sell = link.Order("0", "S", 99m, 1, "N000000002");
             Assert.True(link.Saw(sell, "ReceivedMatchReply 完全成交 0004"));
             Assert.True(link.Saw(buy, "ReceivedMatchReply 部份成交 0003"));
