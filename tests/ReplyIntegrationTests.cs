@@ -117,26 +117,25 @@ namespace Tests
             ReplyIntegration ri = Connected(false);
             Place(ri, 5);
             DataRow row = ri.OrderReply.Rows[0];
-            string seq;
+            // Combine marks the row pending; the echo and the gateway's reply settle it
+            void Change(string exec, decimal price, int quantity, string pending, int before, int after)
+            {
+                string seq;
+                byte[] change = Order(ri, exec, price, quantity, out seq);
+                Assert.Equal(pending, row["ORDERSTATUS"]);
+                ri.Received(change);
+                ri.Received(Reply(change, exec, before, after));
+            }
 
-            byte[] reduce = Order(ri, "5", 100m, 2, out seq);
-            Assert.Equal(ReplyIntegration.ORDERINGDEL, row["ORDERSTATUS"]);
-            ri.Received(reduce);
-            ri.Received(Reply(reduce, "5", 5, 3));
+            Change("5", 100m, 2, ReplyIntegration.ORDERINGDEL, 5, 3);
             Assert.Equal("減量成功 0001", Status(row));
             Assert.Equal((2, 3), (row["DELQTY"], row["NOMATCHQTY"]));
 
-            byte[] change = Order(ri, "M", 101m, 5, out seq);
-            Assert.Equal(ReplyIntegration.ORDERINGCHANGE, row["ORDERSTATUS"]);
-            ri.Received(change);
-            ri.Received(Reply(change, "M", 3, 3));
+            Change("M", 101m, 5, ReplyIntegration.ORDERINGCHANGE, 3, 3);
             Assert.Equal("改價成功 0006", Status(row));
             Assert.Equal(101m, row["ORDERPRICE"]);
 
-            byte[] cancel = Order(ri, "4", 101m, 0, out seq);
-            Assert.Equal(ReplyIntegration.ORDERINGCANCEL, row["ORDERSTATUS"]);
-            ri.Received(cancel);
-            ri.Received(Reply(cancel, "4", 3, 0));
+            Change("4", 101m, 0, ReplyIntegration.ORDERINGCANCEL, 3, 0);
             Assert.Equal("取消成功 0002", Status(row));
             Assert.Equal((5, 0), (row["DELQTY"], row["NOMATCHQTY"]));
         }
