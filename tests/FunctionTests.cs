@@ -27,7 +27,9 @@ namespace Tests
             Assert.Equal("-12.50", Function.setPriceCOMP("-", 3, 2, Function.getPriceCOMP("-", 3, 2, -12.5m)));
             Assert.Equal(8, Function.getPriceCOMP("", 8, 2, 12m).Length);
             Assert.Equal(new byte[] { 0x04, 0xb0 }, Function.getPriceCOMP("", 2, 2, 12m));
-            Assert.Equal(".05", Function.setPriceCOMP("", 3, 2, Function.getPriceCOMP("", 3, 2, 0.05m)));
+            Assert.Equal("0.05", Function.setPriceCOMP("", 3, 2, Function.getPriceCOMP("", 3, 2, 0.05m)));
+            Assert.Equal("-0.05", Function.setPriceCOMP("-", 3, 2, Function.getPriceCOMP("-", 3, 2, -0.05m)));
+            Assert.Equal("0.00", Function.setPriceCOMP("", 3, 2, Function.getPriceCOMP("", 3, 2, 0m)));
             Assert.Equal("0", Function.setPriceCOMP("", 8, 2, new byte[] { 1, 2 }));
         }
 

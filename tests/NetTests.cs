@@ -43,11 +43,35 @@ namespace Tests
             Assert.Equal(new byte[] { 0, 10, 11, 0 }, buffer);
             sending.Wait();
 
+            // a frame larger than the 8 KB receive buffer
+            byte[] large = Gateway.Frame(0x40, "AB1230001", new byte[9000]);
+            peer.Send(large);
+            Assert.Equal(large, client.Recv());
+
             peer.Close();
             Assert.Throws<SocketException>(() => { Parts.ReceiveRawBuffer(1, client.Socket); });
             Assert.Null(client.Recv());
             Assert.NotEmpty(errors);
             client.Close();
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ReceivedGivesAFrameLargerThanTheReceiveBuffer()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            com.solnobex.net.TcpClient client = new com.solnobex.net.TcpClient();
+            List<byte[]> received = new List<byte[]>();
+            client.Received += (s, frame) => { lock (received) received.Add(frame); };
+            client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Socket peer = listener.AcceptSocket();
+            byte[] large = Gateway.Frame(0x40, "AB1230001", new byte[9000]), small = Gateway.Frame(0x13, "AB123", new byte[0]);
+            peer.Send(large.Concat(small).ToArray());
+            Assert.True(Until(() => received.Count == 2));
+            Assert.Equal(new[] { large, small }, received);
+            client.Close();
+            peer.Close();
             listener.Stop();
         }
 
@@ -69,10 +93,15 @@ namespace Tests
             b.Received += (count, data) => { lock (received) received.Add(data.Take(count).ToArray()); return null; };
             a.Sended += (count, data) => { lock (sended) sended.Add(data.Take(count).ToArray()); return null; };
             b.ReceiveAsyc();
+            a.Send(new byte[0], toB);
             a.SendAsyc(new byte[] { 4, 5 }, toB);
             a.SendAsyc(new byte[] { 6 }, toB);
             Assert.True(Until(() => received.Count == 2 && sended.Count == 2));
             Assert.Equal(new[] { new byte[] { 4, 5 }, new byte[] { 6 } }, received);
+
+            string local = Dns.GetHostEntry(Dns.GetHostName()).AddressList.Last(ip => ip.AddressFamily == AddressFamily.InterNetwork).ToString();
+            a.MulticastInterface = local;
+            Assert.Equal(local, a.MulticastInterface);
 
             Udp c = new Udp();
             string error = null;

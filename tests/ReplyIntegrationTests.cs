@@ -162,6 +162,14 @@ namespace Tests
             DataRow plain = a.OrderReply.Rows[0], encoded = b.OrderReply.Rows[0];
             Assert.Equal("委託成功 0000", Status(encoded));
             Assert.Equal(columns.Select(c => plain[c]), columns.Select(c => encoded[c]));
+
+            // The body's bits turn one place round; the header and the end byte stay.
+            byte[] frame = new byte[52];
+            frame[50] = (byte)'1';
+            frame[51] = 0x0a;
+            byte[] wire = SockClientParserFunction.EncodeData(frame);
+            Assert.Equal(new byte[] { 0x98, 0x0a }, wire.Skip(50));
+            Assert.Equal(frame, SockClientParserFunction.DecodeData(wire));
         }
 
         [Fact]

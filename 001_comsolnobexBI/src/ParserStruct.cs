@@ -13,9 +13,15 @@ namespace com.solnobex.BI
         {
             int len = System.Runtime.InteropServices.Marshal.SizeOf(obj);
             IntPtr i = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
-            System.Runtime.InteropServices.Marshal.Copy(bytearray, 0, i, len);
-            obj = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+            try
+            {
+                System.Runtime.InteropServices.Marshal.Copy(bytearray, 0, i, len);
+                obj = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+            }
         }
 
         /// <summary>
@@ -26,9 +32,15 @@ namespace com.solnobex.BI
         {
             int len = System.Runtime.InteropServices.Marshal.SizeOf(obj);
             IntPtr i = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
-            System.Runtime.InteropServices.Marshal.Copy(bytearray, index, i, len);
-            obj = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+            try
+            {
+                System.Runtime.InteropServices.Marshal.Copy(bytearray, index, i, len);
+                obj = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+            }
         }
     }
 }

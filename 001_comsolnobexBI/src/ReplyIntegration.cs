@@ -1071,7 +1071,7 @@ namespace com.solnobex.BI
                                 ret.ReplyDr = dr;
                                 if (OLDSEQ.Trim() != "")
                                 {
-                                    _SeqData[OLDSEQ] = dr;
+                                    _SeqData[OLDSEQ.Trim()] = dr;
                                 }
                                 if (WEBCODE != "LIV")
                                 {

@@ -125,7 +125,7 @@ namespace com.solnobex.BI
                 bits[i - 1] = bits[i];
 
             }
-            bits[bits.Count - 1] = target;
+            bits[bits.Count - 9] = target;
             return bits;
         }
         /// <summary>
@@ -136,8 +136,8 @@ namespace com.solnobex.BI
         public static BitArray BitArrayToShiftRight(BitArray bits)
         {
             int CheckSumSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
-            bool target = bits[bits.Count - 1];
-            for (int i = (bits.Count - 8-1); i >= CheckSumSize * 8; i--) // -8是为为了去报检验码不一起右移
+            bool target = bits[bits.Count - 9];
+            for (int i = (bits.Count - 8-2); i >= CheckSumSize * 8; i--) // -8是为为了去报检验码不一起右移
             {
                 bits[i + 1] = bits[i];
             }

@@ -383,7 +383,7 @@ namespace com.solnobex.BI
                         {
                             sPrice = Convert.ToInt64(BitConverter.ToInt64(Price, 0)).ToString();
                         }
-                        sPrice = sPrice.PadLeft(TotCount, '0');
+                        sPrice = sPrice.StartsWith("-") ? "-" + sPrice.Substring(1).PadLeft(TotCount, '0') : sPrice.PadLeft(TotCount, '0');
                         sPrice = sPrice.Substring(0, sPrice.Length - t) + "." + sPrice.Substring(sPrice.Length - t, t);
                     }
                     else
@@ -412,7 +412,7 @@ namespace com.solnobex.BI
                         {
                             sPrice = Convert.ToInt32(BitConverter.ToInt32(Price, 0)).ToString();
                         }
-                        sPrice = sPrice.PadLeft(TotCount, '0');
+                        sPrice = sPrice.StartsWith("-") ? "-" + sPrice.Substring(1).PadLeft(TotCount, '0') : sPrice.PadLeft(TotCount, '0');
                         sPrice = sPrice.Substring(0, sPrice.Length - t) + "." + sPrice.Substring(sPrice.Length - t, t);
                     }
                     else
@@ -441,7 +441,7 @@ namespace com.solnobex.BI
                         {
                             sPrice = Convert.ToInt16(BitConverter.ToInt16(Price, 0)).ToString();
                         }
-                        sPrice = sPrice.PadLeft(TotCount, '0');
+                        sPrice = sPrice.StartsWith("-") ? "-" + sPrice.Substring(1).PadLeft(TotCount, '0') : sPrice.PadLeft(TotCount, '0');
                         sPrice = sPrice.Substring(0, sPrice.Length - t) + "." + sPrice.Substring(sPrice.Length - t, t);
                     }
                     else
@@ -458,10 +458,9 @@ namespace com.solnobex.BI
                     #endregion
                 }
 
-                // Leading zeros are trimmed after padding, so a value below one comes back without
-                // its integer zero, e.g. h=3, t=2, value 5 gives "000.05" then ".05", and zero
-                // gives "." or an empty string.
-                return sPrice.TrimStart('0');
+                // Leading zeros are trimmed after padding, keeping the sign and one digit before
+                // the point, e.g. h=3, t=2, value 5 gives "000.05" then "0.05", and -5 gives "-0.05".
+                return Regex.Replace(sPrice, "^(-?)0+(?=[0-9])", "$1");
             }
             catch (Exception)
             {

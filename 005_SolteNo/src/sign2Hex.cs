@@ -51,6 +51,7 @@ namespace SolteNo
             if (colCount <= 0)
             {
                 errorMessage = "No match cert";
+                store.Close();
                 return false;
             }
 

@@ -16,7 +16,7 @@ namespace com.solnobex.net
                 int revOnly = 0;
                 byte[] RcvBuffer = new byte[Size];
                 rev += RcvS.Receive(RcvBuffer, 0, RcvBuffer.Length, SocketFlags.None);
-                if (rev > 0)
+                if (rev > 0 || RcvBuffer.Length == 0)
                 {
                     while (rev != RcvBuffer.Length)
                     {
@@ -46,7 +46,7 @@ namespace com.solnobex.net
                 int rev = 0;
                 int revOnly = 0;
                 rev += RcvS.Receive(RcvBuffer, SourceIndex, Size, SocketFlags.None);
-                if (rev > 0)
+                if (rev > 0 || Size == 0)
                 {
                     while (rev != Size)
                     {

@@ -26,6 +26,7 @@ namespace com.solnobex.net
         private int _ReceiveBufferSize = 1024 * 8;
         private int _SendBufferSize = 1024 * 8;
         private bool _AutoThread = true;
+        private bool _Closed = false;
 
         private object locksend = new object();
 
@@ -146,6 +147,7 @@ namespace com.solnobex.net
         {
             try
             {
+                _Closed = true;
                 _HandShakeTimer.Elapsed -= new ElapsedEventHandler(HandShakeTimer_Elapsed);
                 _ReconnectTimer.Elapsed -= new ElapsedEventHandler(ReconnectTimer_Elapsed);
 
@@ -192,6 +194,7 @@ namespace com.solnobex.net
                     }
                     else
                     {
+                        _Socket.Close();
                         throw new SocketException((int)SocketError.TimedOut);
                     }
                 }
@@ -299,6 +302,7 @@ namespace com.solnobex.net
                         if (item.RcvCount > 0)
                         {
                             Array.Copy(_ReceiveBuffer, BlockLen - item.RcvCount, _ReceiveBuffer, 0, item.RcvCount);
+                            if (50 + len + 1 > _ReceiveBuffer.Length) Array.Resize(ref _ReceiveBuffer, 50 + len + 1);
                             _Socket.BeginReceive(_ReceiveBuffer, item.RcvCount,_ReceiveBuffer.Length - item.RcvCount, SocketFlags.None, new AsyncCallback(Recv_Callback), item);
                         }
                         else
@@ -341,6 +345,7 @@ namespace com.solnobex.net
                 if (BitConverter.IsLittleEndian) Array.Reverse(_ReceiveBuffer, 48, 2);
                 len = BitConverter.ToUInt16(_ReceiveBuffer, 48);
                 if (BitConverter.IsLittleEndian) Array.Reverse(_ReceiveBuffer, 48, 2);
+                if (50 + len + 1 > _ReceiveBuffer.Length) Array.Resize(ref _ReceiveBuffer, 50 + len + 1);
 
                 if (len > 0) ReceiveRawBuffer(_ReceiveBuffer, 50, len, _Socket);
                 ReceiveRawBuffer(_ReceiveBuffer, 50 + len, 1, _Socket);
@@ -389,8 +394,11 @@ namespace com.solnobex.net
                      if (sex.SocketErrorCode == SocketError.WouldBlock ||
                         sex.SocketErrorCode == SocketError.IOPending ||
                         sex.SocketErrorCode == SocketError.NoBufferSpaceAvailable)
+                     {
                         //busy try again
                          System.Threading.Thread.Sleep(60);
+                         _Socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(Send_Callback), item);
+                     }
                      else                    
                         throw sex;
                 }
@@ -529,6 +537,7 @@ namespace com.solnobex.net
         private void onExcetion(Exception ex)
         {
             onExcetionForError(ex);
+            if (_Closed) return;
             _ReconnectTimer.Enabled = true;
             _HandShakeTimer.Enabled = false;
         }
@@ -542,7 +551,7 @@ namespace com.solnobex.net
                 int revOnly = 0;
 
                 rev += RcvS.Receive(RcvBuffer, SourceIndex, Size, SocketFlags.None);
-                if (rev > 0)
+                if (rev > 0 || Size == 0)
                 {
                     while (rev != Size)
                     {

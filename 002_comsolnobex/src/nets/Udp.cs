@@ -188,19 +188,18 @@ namespace com.solnobex.nets
                     // The endpoint field is overwritten with the sender of this datagram, so after
                     // each receive it holds the latest peer, not the bound address.
                     int bytesRead = this._Socket.EndReceiveFrom(ar, ref this._ep);
-                    // A zero-byte result posts no further receive, so the receive loop ends
-                    // silently without raising an event.
+                    byte[] b = (byte[])ar.AsyncState;
+                    // A zero-byte datagram raises no event, but the next receive is still posted.
                     if (bytesRead > 0)
                     {
-                        byte[] b = (byte[])ar.AsyncState;
                         // The handler runs before the next receive is posted, so the buffer is not
                         // refilled while the handler reads it. The handler must copy any data it
                         // keeps, because the same array is reused for the next datagram.
                         onReceived(bytesRead, b);
-                        //继续接收
-                        _Socket.BeginReceiveFrom(b, 0, b.Length, SocketFlags.None,
-                            ref this._ep, new AsyncCallback(Recv_Callback), b);
                     }
+                    //继续接收
+                    _Socket.BeginReceiveFrom(b, 0, b.Length, SocketFlags.None,
+                        ref this._ep, new AsyncCallback(Recv_Callback), b);
 
                 }
                 catch (SocketException e)
@@ -300,10 +299,10 @@ namespace com.solnobex.nets
                 localhost = Dns.GetHostByName(strName);
                 int addrNum = 0;
                 object localInf = _Socket.GetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface);
-                // The option value is taken as an index into the host's address list, the same
-                // form the setter writes, and is converted back from network byte order before
-                // use.
-                addrNum = IPAddress.NetworkToHostOrder((int)localInf);
+                // The option value is the interface's address in network byte order, the form the
+                // setter writes; it is found in the host's address list, and an unset value gives
+                // the first address.
+                addrNum = Math.Max(Array.IndexOf(localhost.AddressList, new IPAddress(BitConverter.GetBytes((int)localInf))), 0);
                 return localhost.AddressList[addrNum].ToString();
             }
             set
@@ -329,8 +328,8 @@ namespace com.solnobex.nets
                     }
                 }
 
-                // 将索引值转换为网络字节序
-                int localIF = System.Net.IPAddress.HostToNetworkOrder(addrNum);
+                // 取该IP地址（网络字节序）；不在列表中时为0，由系统选择
+                int localIF = localhost.AddressList.Contains(IPAddress.Parse(value)) ? BitConverter.ToInt32(localhost.AddressList[addrNum].GetAddressBytes(), 0) : 0;
 
                 // 设置套接字选项以指定传输时采用的IP
                 _Socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, localIF);

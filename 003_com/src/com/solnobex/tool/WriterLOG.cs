@@ -48,7 +48,7 @@ namespace com.solnobex.tool
                     Directory.CreateDirectory(ASTR_FolderName);
                 }
                 //宣告檔案路徑
-                string LSTR_FilePath = FilePath + "\\Log\\" + DateTime.Now.ToString("yyyyMMdd") + "\\" + ASTR_FileName + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                string LSTR_FilePath = ASTR_FolderName + "\\" + ASTR_FileName + DateTime.Now.ToString("yyyyMMdd") + ".txt";
 
                 // An existing file for the same day is appended to, so earlier entries of that day
                 // are kept.
