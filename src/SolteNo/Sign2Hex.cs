@@ -76,13 +76,13 @@ namespace SolteNo
                 else if (autoSelect == 2)
                 {
                     //find cert with latest expiry
-                    DateTime oldest= coll[0].NotAfter;
+                    DateTime latest= coll[0].NotAfter;
                     targetCert = coll[0];
                     foreach (X509Certificate2 cert in coll)
                     {
-                        if ( oldest.CompareTo(cert.NotAfter) <0)
+                        if ( latest.CompareTo(cert.NotAfter) <0)
                         {
-                            oldest = cert.NotAfter;
+                            latest = cert.NotAfter;
                             targetCert = cert;
                         }
                     }
@@ -122,25 +122,25 @@ namespace SolteNo
             {
                 RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
                 csp.ImportParameters(targetCert.GetRSAPrivateKey().ExportParameters(true));
-                byte[] Passbyte = null;
+                byte[] HashBytes = null;
                 byte[] SignBytes = null;
                 if (algoId == 0)
                 {
-                    SHA1 hh = new SHA1CryptoServiceProvider();
-                    Passbyte = hh.ComputeHash(b);
-                    SignBytes = csp.SignHash(Passbyte, "1.3.14.3.2.26");
+                    SHA1 hasher = new SHA1CryptoServiceProvider();
+                    HashBytes = hasher.ComputeHash(b);
+                    SignBytes = csp.SignHash(HashBytes, "1.3.14.3.2.26");
                 }
                 else if (algoId == 3)
                 {
-                    MD5 hh = new MD5CryptoServiceProvider();
-                    Passbyte = hh.ComputeHash(b);
-                    SignBytes = csp.SignHash(Passbyte, "1.2.840.113549.2.5");
+                    MD5 hasher = new MD5CryptoServiceProvider();
+                    HashBytes = hasher.ComputeHash(b);
+                    SignBytes = csp.SignHash(HashBytes, "1.2.840.113549.2.5");
                 }
                 else if (algoId == 7)
                 {
-                    SHA256 hh = new SHA256CryptoServiceProvider(); //.NET 4.0只支援SHA1/MD5/SHA256
-                    Passbyte = hh.ComputeHash(b);
-                    SignBytes = csp.SignHash(Passbyte, "2.16.840.1.101.3.4.2.1");
+                    SHA256 hasher = new SHA256CryptoServiceProvider(); //.NET 4.0只支援SHA1/MD5/SHA256
+                    HashBytes = hasher.ComputeHash(b);
+                    SignBytes = csp.SignHash(HashBytes, "2.16.840.1.101.3.4.2.1");
                 }
                 return ByteArrayToString(SignBytes);
 

@@ -656,10 +656,9 @@ namespace com.solnobex.BI
                 // data is the order body alone as ASCII text, without header or terminator. It is
                 // built before the sequence exists.
                 data = ASCIIEncoding.ASCII.GetString(SockClientParserFunction.StructureToByteArray(Order));
-                int iTmp = 0;
                 // Interlocked keeps serials distinct when orders are built on several threads at
                 // once.
-                iTmp = Interlocked.Increment(ref OrderCurrentSerial);
+                int serial = Interlocked.Increment(ref OrderCurrentSerial);
                 // The counter was incremented above, so a call that fails this check still uses up
                 // a serial. _seq is set only when a 0x02 connect reply arrives, so no order frame
                 // can be built before one.
@@ -668,7 +667,7 @@ namespace com.solnobex.BI
                 // left-padded with '0' to four characters: nine in all, filling OLDSEQ and NEWSEQ.
                 // Example: counter text "7" gives the prefix followed by "0007". PadLeft never
                 // shortens, so counter text longer than four characters makes a longer sequence.
-                seq = _seq + Function.Int2String(iTmp).PadLeft(4, '0');
+                seq = _seq + Function.Int2String(serial).PadLeft(4, '0');
                 SockClientParserFunction.SOLNOBEXOrder SOLNOBEXOrder = new SockClientParserFunction.SOLNOBEXOrder();
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEXHead = new SockClientParserFunction.SOLNOBEXHead();
                 SOLNOBEXHead.HEAD = new byte[] { 0x20 };
@@ -860,15 +859,15 @@ namespace com.solnobex.BI
             return buff;
         }
         /// <summary>
-        /// Copies every value of Des into Src by column position, so the arguments are used as
-        /// (target, source). Both rows must share the OrderReply or MatchDetailReply schema. Every
-        /// caller passes a fresh NewRow() as the target, which yields a detached snapshot.
+        /// Copies every value of Src into Des by column position. Both rows must share the
+        /// OrderReply or MatchDetailReply schema. Every caller passes a fresh NewRow() as Des,
+        /// which yields a detached snapshot.
         /// </summary>
-        private void CopySrcToDesRow(DataRow Src, DataRow Des)
+        private void CopySrcToDesRow(DataRow Des, DataRow Src)
         {
-            for (int i = 0; i < Des.ItemArray.Length; i++)
+            for (int i = 0; i < Src.ItemArray.Length; i++)
             {
-                Src[i] = Des[i];
+                Des[i] = Src[i];
             }
         }
         /// <summary>
@@ -1027,19 +1026,19 @@ namespace com.solnobex.BI
                     else
                     {
                         {
-                            bool tmpb = false;
+                            bool closed = false;
                             if (WEBCODE != "LIV")
                             {
-                                tmpb = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
+                                closed = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
                             }
                             else
                             {
-                                tmpb = _DelTmp.ContainsKey(BROKERID + ORDERNO);
+                                closed = _DelTmp.ContainsKey(BROKERID + ORDERNO);
                             }
                             // Not found: if the key is in _DelTmp the order was already closed and
                             // its snapshot is returned. Otherwise a row is built from the echo
                             // with history "1".
-                            if (!tmpb)
+                            if (!closed)
                             {
                                 dr = this._OrderReply.NewRow();
                                 dr["TRADEDATE"] = TRADEDATE;
@@ -1108,11 +1107,11 @@ namespace com.solnobex.BI
         }
         private ReplyObject ReceivedReply(string seq, string NewSeq, string SOLNOBEXMessageTime, byte[] buffer)
         {
-            ReplyObject retURN = new ReplyObject();
+            ReplyObject ret = new ReplyObject();
             try
             {
-                retURN.OldSeq = seq;
-                retURN.NewSeq = NewSeq;
+                ret.OldSeq = seq;
+                ret.NewSeq = NewSeq;
                 SockClientParserFunction.Reply Reply = new SockClientParserFunction.Reply();
                 ParserStruct<SockClientParserFunction.Reply>.ByteArrayToStructure(buffer, 50, ref Reply);
                 string NETWORKID = ASCIIEncoding.ASCII.GetString(Reply.NETWORKID);
@@ -1120,19 +1119,18 @@ namespace com.solnobex.BI
                 string INVESTORACNO = ASCIIEncoding.ASCII.GetString(Reply.INVESTORACNO);
                 string SUBACT = ASCIIEncoding.ASCII.GetString(Reply.SUBACT);
                 string EXECTYPE = ASCIIEncoding.ASCII.GetString(Reply.EXECTYPE);
-                retURN.Exectype = EXECTYPE;
+                ret.Exectype = EXECTYPE;
                 string ORDERNO = ASCIIEncoding.ASCII.GetString(Reply.ORDERNO);
                 string BS = ASCIIEncoding.ASCII.GetString(Reply.BS);
                 string COMMODITYID = ASCIIEncoding.ASCII.GetString(Reply.COMMODITYID);
                 string ORDERTYPE = ASCIIEncoding.ASCII.GetString(Reply.ORDERTYPE);
                 decimal ORDERPRICE = decimal.Parse(ASCIIEncoding.ASCII.GetString(Reply.ORDERPRICE));
                 int ORDERQTY = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.ORDERQUANTITY));
-                // The locals run against the field names. NoMatchQty takes the AFTERQUANTITY field
-                // and the local AFTERQUANTITY takes BEFOREQUANTITY. int.Parse accepts the space
+                // NoMatchQty takes the AFTERQUANTITY field. int.Parse accepts the space
                 // padding but throws on an all-blank field, and that drops the whole reply through
                 // onError before any table change.
                 int NoMatchQty = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.AFTERQUANTITY));
-                int AFTERQUANTITY = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.BEFOREQUANTITY));
+                int BEFOREQUANTITY = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.BEFOREQUANTITY));
                 string OPENOFFSETFLAG = ASCIIEncoding.ASCII.GetString(Reply.OPENOFFSETFLAG);
                 string ORDERCONDITION = ASCIIEncoding.ASCII.GetString(Reply.ORDERCONDITION);
                 string BROKERID = ASCIIEncoding.ASCII.GetString(Reply.BROKERID);
@@ -1143,8 +1141,7 @@ namespace com.solnobex.BI
                 string KIND = ASCIIEncoding.ASCII.GetString(Reply.ORDERKIND);
                 // The wire time HHmmss becomes HH:mm:ss. A field shorter than six characters
                 // throws and drops the reply.
-                string cvs = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
-                ORDERTIME = cvs;
+                ORDERTIME = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
                 // The trimmed sequence is the one used for lookups, for SEQ and as the _SeqData
                 // key.
                 seq = seq.Trim();
@@ -1412,8 +1409,8 @@ namespace com.solnobex.BI
                             // ReplyDr is a new row that is never added to the table, filled from
                             // the live row. Handlers therefore see the values as of this reply,
                             // even if the live row is removed or changed afterwards.
-                            retURN.ReplyDr = this._OrderReply.NewRow();
-                            CopySrcToDesRow(retURN.ReplyDr, _dr[0]);
+                            ret.ReplyDr = this._OrderReply.NewRow();
+                            CopySrcToDesRow(ret.ReplyDr, _dr[0]);
                             if (_dr[0]["RAWSTATUS"].ToString().Contains("E") == false)
                             {
                                 if (_dr[0]["RAWSTATUS"].ToString() != "12" && _dr[0]["RawStatus"].ToString() != "2")
@@ -1428,9 +1425,9 @@ namespace com.solnobex.BI
                                     if ((int)_dr[0]["NOMATCHQTY"] == 0 && _dr[0]["RAWSTATUS"].ToString().Contains("2") && ORDERTYPE!="M")
                                     {
                                         if (WEBCODE != "LIV")
-                                            _DelTmp[TRADEDATE + WEBCODE + NETWORKID] = retURN.ReplyDr;
+                                            _DelTmp[TRADEDATE + WEBCODE + NETWORKID] = ret.ReplyDr;
                                         else
-                                            _DelTmp[BROKERID + ORDERNO] = retURN.ReplyDr;
+                                            _DelTmp[BROKERID + ORDERNO] = ret.ReplyDr;
                                         _SeqData.Remove(seq);
                                         if (WEBCODE != "LIV")
                                             _NetWorkidData.Remove(TRADEDATE + WEBCODE + NETWORKID);
@@ -1448,27 +1445,27 @@ namespace com.solnobex.BI
                                 if ((int)_dr[0]["NOMATCHQTY"] == 0 && _dr[0]["RAWSTATUS"].ToString().Contains("2"))
                                 {
                                     if (WEBCODE != "LIV")
-                                        _DelTmp[TRADEDATE + WEBCODE + NETWORKID] = retURN.ReplyDr;
+                                        _DelTmp[TRADEDATE + WEBCODE + NETWORKID] = ret.ReplyDr;
                                     else
-                                        _DelTmp[BROKERID + ORDERNO] = retURN.ReplyDr;
+                                        _DelTmp[BROKERID + ORDERNO] = ret.ReplyDr;
                                 }
                             }
                         }
                     }
                     else
                     {
-                        bool tmpb = false;
+                        bool closed = false;
                         if (WEBCODE != "LIV")
                         {
-                            tmpb = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
+                            closed = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
                         }
                         else
                         {
-                            tmpb = _DelTmp.ContainsKey(BROKERID + ORDERNO);
+                            closed = _DelTmp.ContainsKey(BROKERID + ORDERNO);
                         }
                         // When the key is in _DelTmp the order was already closed. The snapshot is
                         // returned and no row is recreated.
-                        if (!tmpb)
+                        if (!closed)
                         {
                             dr = this._OrderReply.NewRow();
 
@@ -1524,7 +1521,7 @@ namespace com.solnobex.BI
                             }
                             dr["RAWSTATUS"] = dr["RAWSTATUS"].ToString() + "2";
                             this._OrderReply.Rows.Add(dr);
-                            retURN.ReplyDr = dr;
+                            ret.ReplyDr = dr;
                             if (seq.Trim() != "")
                             {
                                 _SeqData[seq.Trim()] = dr;
@@ -1544,21 +1541,21 @@ namespace com.solnobex.BI
                         {
                             if (WEBCODE != "LIV")
                             {
-                                retURN.ReplyDr = _DelTmp[TRADEDATE + WEBCODE + NETWORKID];
+                                ret.ReplyDr = _DelTmp[TRADEDATE + WEBCODE + NETWORKID];
                             }
                             else
                             {
-                                retURN.ReplyDr = _DelTmp[BROKERID + ORDERNO];
+                                ret.ReplyDr = _DelTmp[BROKERID + ORDERNO];
                             }
                             // For a closed order, an M reply still writes its price into the
                             // snapshot.
                             if (EXECTYPE == "M")
                             {
-                                retURN.ReplyDr["ORDERPRICE"] = ORDERPRICE;
+                                ret.ReplyDr["ORDERPRICE"] = ORDERPRICE;
                                 // The snapshot is changed in place and DbUpateRow runs inside the
                                 // order lock. The closed order's price follows the change reply
                                 // even though the order is no longer in the table.
-                                onDbUpateRow(retURN.ReplyDr);
+                                onDbUpateRow(ret.ReplyDr);
                             }
                         }
                     }
@@ -1568,7 +1565,7 @@ namespace com.solnobex.BI
             {
                 onError(e.StackTrace + e.Message);
             }
-            return retURN;
+            return ret;
         }
         private ReplyObject ReceivedErrorReply(string seq, string NewSeq, string SOLNOBEXMessageTime, byte[] buffer)
         {
@@ -1592,7 +1589,7 @@ namespace com.solnobex.BI
                 decimal ORDERPRICE = decimal.Parse(ASCIIEncoding.ASCII.GetString(ReplyError.ORDERPRICE));
                 int ORDERQTY = int.Parse(ASCIIEncoding.ASCII.GetString(ReplyError.ORDERQUANTITY));
                 int NoMatchQty = int.Parse(ASCIIEncoding.ASCII.GetString(ReplyError.AFTERQUANTITY));
-                int AFTERQUANTITY = int.Parse(ASCIIEncoding.ASCII.GetString(ReplyError.BEFOREQUANTITY));
+                int BEFOREQUANTITY = int.Parse(ASCIIEncoding.ASCII.GetString(ReplyError.BEFOREQUANTITY));
                 string OPENOFFSETFLAG = ASCIIEncoding.ASCII.GetString(ReplyError.OPENOFFSETFLAG);
                 string ORDERCONDITION = ASCIIEncoding.ASCII.GetString(ReplyError.ORDERCONDITION);
                 string BROKERID = ASCIIEncoding.ASCII.GetString(ReplyError.BROKERID);
@@ -1605,8 +1602,7 @@ namespace com.solnobex.BI
                 // Bytes above 0x7F survive as text instead of becoming '?', so the stored text
                 // depends on the host's code page.
                 string ORDERSTATUS = System.Text.Encoding.Default.GetString(ReplyError.ORDERSTATUS);
-                string cvs = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
-                ORDERTIME = cvs;
+                ORDERTIME = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
                 string KIND = ASCIIEncoding.ASCII.GetString(ReplyError.ORDERKIND);
 
                 seq = seq.Trim();
@@ -1700,17 +1696,17 @@ namespace com.solnobex.BI
                     }
                     else
                     {
-                        bool tmpb = false;
+                        bool closed = false;
                         if (WEBCODE != "LIV")
                         {
-                            tmpb = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
+                            closed = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
                         }
                         else
                         {
-                            tmpb = _DelTmp.ContainsKey(BROKERID + ORDERNO);
+                            closed = _DelTmp.ContainsKey(BROKERID + ORDERNO);
                         }
 
-                        if (!tmpb)
+                        if (!closed)
                         {
                             dr = this._OrderReply.NewRow();
                             dr["ORDERNO"] = ORDERNO;
@@ -1828,8 +1824,7 @@ namespace com.solnobex.BI
                 string WEBCODE = ASCIIEncoding.ASCII.GetString(MatchReply.WEBCODE);
                 // Same HHmmss to HH:mm:ss conversion as in the order replies. A short field drops
                 // the fill.
-                string cvs = MATCHTIME.Substring(0, 2) + ":" + MATCHTIME.Substring(2, 2) + ":" + MATCHTIME.Substring(4, 2);
-                MATCHTIME = cvs;
+                MATCHTIME = MATCHTIME.Substring(0, 2) + ":" + MATCHTIME.Substring(2, 2) + ":" + MATCHTIME.Substring(4, 2);
                 string KIND = ASCIIEncoding.ASCII.GetString(MatchReply.ORDERKIND);
                 string SOURCECODE = "";
                 seq = seq.Trim();
@@ -1957,17 +1952,17 @@ namespace com.solnobex.BI
                     }
                     else
                     {
-                        bool tmpb = false;
+                        bool closed = false;
                         if (WEBCODE != "LIV")
                         {
-                            tmpb = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
+                            closed = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
                         }
                         else
                         {
-                            tmpb = _DelTmp.ContainsKey(BROKERID + ORDERNO);
+                            closed = _DelTmp.ContainsKey(BROKERID + ORDERNO);
                         }
 
-                        if (!tmpb)
+                        if (!closed)
                         {
                             dr = this._OrderReply.NewRow();
                             dr["ORDERNO"] = ORDERNO;
@@ -2094,11 +2089,10 @@ namespace com.solnobex.BI
                 string ORDERTYPE = ASCIIEncoding.ASCII.GetString(Reply.ORDERTYPE);
                 decimal ORDERPRICE = decimal.Parse(ASCIIEncoding.ASCII.GetString(Reply.ORDERPRICE));
                 int ORDERQTY = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.ORDERQUANTITY));
-                // As in the reply handler, NoMatchQty holds the after value and AFTERQUANTITY
-                // holds the before value. Their difference, before minus after, is the quantity
-                // this message removes.
+                // As in the reply handler, NoMatchQty holds the after value. BEFOREQUANTITY minus
+                // NoMatchQty is the quantity this message removes.
                 int NoMatchQty = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.AFTERQUANTITY));
-                int AFTERQUANTITY = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.BEFOREQUANTITY));
+                int BEFOREQUANTITY = int.Parse(ASCIIEncoding.ASCII.GetString(Reply.BEFOREQUANTITY));
                 string OPENOFFSETFLAG = ASCIIEncoding.ASCII.GetString(Reply.OPENOFFSETFLAG);
                 string ORDERCONDITION = ASCIIEncoding.ASCII.GetString(Reply.ORDERCONDITION);
                 string BROKERID = ASCIIEncoding.ASCII.GetString(Reply.BROKERID);
@@ -2107,8 +2101,7 @@ namespace com.solnobex.BI
                 string WEBCODE = ASCIIEncoding.ASCII.GetString(Reply.WEBCODE);
                 string SOURCECODE = ASCIIEncoding.ASCII.GetString(Reply.SOURCECODE);
                 string STATUSCODE = "";
-                string cvs = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
-                ORDERTIME = cvs;
+                ORDERTIME = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
                 string KIND = ASCIIEncoding.ASCII.GetString(Reply.ORDERKIND);
                 seq = seq.Trim();
 
@@ -2171,11 +2164,11 @@ namespace com.solnobex.BI
                                 // dropped whole, not clamped. Example: ORDERQTY 10, MATCHQTY 3,
                                 // DELQTY 0, before 7, after 4 gives a delta of 3, and 10 − 3 − 3 =
                                 // 4, so DELQTY becomes 3 and NOMATCHQTY below becomes 4.
-                                if (((int)_dr[0]["ORDERQTY"] - (int)_dr[0]["MATCHQTY"] - ((int)_dr[0]["DELQTY"] + (AFTERQUANTITY - NoMatchQty))) >= 0)
-                                    _dr[0]["DELQTY"] = (int)_dr[0]["DELQTY"] + (AFTERQUANTITY - NoMatchQty);
+                                if (((int)_dr[0]["ORDERQTY"] - (int)_dr[0]["MATCHQTY"] - ((int)_dr[0]["DELQTY"] + (BEFOREQUANTITY - NoMatchQty))) >= 0)
+                                    _dr[0]["DELQTY"] = (int)_dr[0]["DELQTY"] + (BEFOREQUANTITY - NoMatchQty);
                             }
                             else
-                                _dr[0]["DELQTY"] = (int)_dr[0]["DELQTY"] + (AFTERQUANTITY - NoMatchQty);
+                                _dr[0]["DELQTY"] = (int)_dr[0]["DELQTY"] + (BEFOREQUANTITY - NoMatchQty);
 
                             // Remaining quantity is rebuilt from the row, not taken from the
                             // message, and is clamped at 0. It is left unchanged when ORDERQTY is
@@ -2280,17 +2273,17 @@ namespace com.solnobex.BI
                     }
                     else
                     {
-                        bool tmpb = false;
+                        bool closed = false;
                         if (WEBCODE != "LIV")
                         {
-                            tmpb = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
+                            closed = _DelTmp.ContainsKey(TRADEDATE + WEBCODE + NETWORKID);
                         }
                         else
                         {
-                            tmpb = _DelTmp.ContainsKey(BROKERID + ORDERNO);
+                            closed = _DelTmp.ContainsKey(BROKERID + ORDERNO);
                         }
 
-                        if (!tmpb)
+                        if (!closed)
                         {
                             dr = this._OrderReply.NewRow();
                             dr["ORDERNO"] = ORDERNO;
@@ -2305,7 +2298,7 @@ namespace com.solnobex.BI
                             // DELQTY starts at 0, so it becomes before minus after, and NOMATCHQTY
                             // above takes the after value directly. Example: before 5 and after 2
                             // give DELQTY 3 and NOMATCHQTY 2.
-                            dr["DELQTY"] = (int)dr["DELQTY"] + (AFTERQUANTITY - NoMatchQty);
+                            dr["DELQTY"] = (int)dr["DELQTY"] + (BEFOREQUANTITY - NoMatchQty);
                             if (EXECTYPE == "4")
                             {
                                 //先過濾出刪單

@@ -118,9 +118,9 @@ namespace com.solnobex.BI
         /// <returns></returns>
         public static BitArray BitArrayToShiftLeft(BitArray bits)
         {
-            int CheckSumSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
-            bool target = bits[(CheckSumSize * 8)];
-            for (int i = 1 + (CheckSumSize * 8); i < bits.Count - 8; i++) // -8是为为了去报检验码不一起左移
+            int HeadSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
+            bool target = bits[(HeadSize * 8)];
+            for (int i = 1 + (HeadSize * 8); i < bits.Count - 8; i++) // -8是为为了去报检验码不一起左移
             {
                 bits[i - 1] = bits[i];
 
@@ -135,13 +135,13 @@ namespace com.solnobex.BI
         /// <returns></returns>
         public static BitArray BitArrayToShiftRight(BitArray bits)
         {
-            int CheckSumSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
+            int HeadSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
             bool target = bits[bits.Count - 9];
-            for (int i = (bits.Count - 8-2); i >= CheckSumSize * 8; i--) // -8是为为了去报检验码不一起右移
+            for (int i = (bits.Count - 8-2); i >= HeadSize * 8; i--) // -8是为为了去报检验码不一起右移
             {
                 bits[i + 1] = bits[i];
             }
-            bits[CheckSumSize * 8] = target;
+            bits[HeadSize * 8] = target;
             return bits;
 
         }

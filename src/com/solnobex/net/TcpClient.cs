@@ -120,7 +120,7 @@ namespace com.solnobex.net
             }
             catch (Exception ex)
             {
-                onExcetionForError(ex);
+                onExceptionForError(ex);
             }
         }
 
@@ -223,7 +223,7 @@ namespace com.solnobex.net
                 _Socket.Send(new byte[0]);
                 _Socket.Blocking = true;
 
-                AsycItem item = new AsycItem();
+                AsyncItem item = new AsyncItem();
                 _ReceiveBuffer = new byte[_ReceiveBufferSize];
                 item.RcvCount = 0;
 
@@ -239,7 +239,7 @@ namespace com.solnobex.net
             }
             catch (Exception ex)
             {
-                onExcetion(ex);
+                onException(ex);
             }
             finally
             {
@@ -266,7 +266,7 @@ namespace com.solnobex.net
                     if (rev > 0)
                     {
                         
-                        AsycItem item = (AsycItem)ar.AsyncState;
+                        AsyncItem item = (AsyncItem)ar.AsyncState;
                         BlockLen = item.RcvCount = item.RcvCount + rev;
                         while (item.RcvCount >= 51)
                         {
@@ -326,7 +326,7 @@ namespace com.solnobex.net
             }
             catch (Exception ex)
             {
-                 onExcetion(ex);
+                 onException(ex);
             }
             finally
             {
@@ -356,7 +356,7 @@ namespace com.solnobex.net
             catch (Exception ex)
             {
 
-                onExcetion(ex);
+                onException(ex);
 
             }
             finally
@@ -367,7 +367,7 @@ namespace com.solnobex.net
             return values;
         }
 
-        struct AsycItem
+        struct AsyncItem
         {
             public byte[] head;
             public byte[] body;
@@ -381,7 +381,7 @@ namespace com.solnobex.net
             try
             {
                 _HandShakeTimer.Enabled = false;
-                AsycItem item = new AsycItem();
+                AsyncItem item = new AsyncItem();
                 item.buffer = buffer;
                 item.sendedCount = 0;
                 try
@@ -407,7 +407,7 @@ namespace com.solnobex.net
             }
             catch (Exception ex)
             {
-                onExcetionForError(ex);
+                onExceptionForError(ex);
                 if (!_AutoThread) throw ex;
             }
             finally
@@ -429,7 +429,7 @@ namespace com.solnobex.net
 
                 if (bytes > 0)
                 {
-                    AsycItem item = (AsycItem)ar.AsyncState;
+                    AsyncItem item = (AsyncItem)ar.AsyncState;
                     item.sendedCount = item.sendedCount + bytes;
 
                     while (item.sendedCount < item.buffer.Length)
@@ -458,7 +458,7 @@ namespace com.solnobex.net
             }
             catch (Exception ex)
             {
-                onExcetionForError(ex);
+                onExceptionForError(ex);
             }
             finally
             {
@@ -501,7 +501,7 @@ namespace com.solnobex.net
                 Error(Tcp, msg);
 
         }
-        private void onExcetionForError(Exception ex)
+        private void onExceptionForError(Exception ex)
         {
             if (ex is System.Net.Sockets.SocketException)
             {
@@ -534,9 +534,9 @@ namespace com.solnobex.net
                 }
             }
         }
-        private void onExcetion(Exception ex)
+        private void onException(Exception ex)
         {
-            onExcetionForError(ex);
+            onExceptionForError(ex);
             if (_Closed) return;
             _ReconnectTimer.Enabled = true;
             _HandShakeTimer.Enabled = false;

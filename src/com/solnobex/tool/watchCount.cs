@@ -50,7 +50,7 @@ namespace com.solnobex.tool
         /// <summary>
         /// S最大值
         /// </summary>
-        private long _sencond_MAX = 1000;
+        private long _second_MAX = 1000;
         /// <summary>
         /// MS最大值
         /// </summary>
@@ -149,13 +149,13 @@ namespace com.solnobex.tool
         {
             get
             {
-                return _sencond_MAX;
+                return _second_MAX;
             }
             // Window length in milliseconds. An elapsed time equal to this value already counts as
             // expired.
             set
             {
-                _sencond_MAX = value;
+                _second_MAX = value;
             }
         }
         /// <summary>
@@ -252,7 +252,7 @@ namespace com.solnobex.tool
             // Elapsed above max - 1 means the window has run its full length. With the default
             // 1000, 1000 ms is expired and 999 ms is not. The count is cleared before the limit
             // test so the new window accepts again.
-            if (_watchs.ElapsedMilliseconds > _sencond_MAX - 1)
+            if (_watchs.ElapsedMilliseconds > _second_MAX - 1)
             {
                 _watchs.Reset();
                 _watchs.Stop();
@@ -275,7 +275,7 @@ namespace com.solnobex.tool
                 // Time can pass between the checks above and this one. If the window has run out,
                 // this call is refused and the stopwatch is left stopped at 0. The next call
                 // restarts it through the zero-count branch.
-                if (_watchs.ElapsedMilliseconds > _sencond_MAX - 1)
+                if (_watchs.ElapsedMilliseconds > _second_MAX - 1)
                 {
                     _watchs.Reset();
                     _watchs.Stop();
@@ -291,7 +291,7 @@ namespace com.solnobex.tool
             else
             {
 
-                if (_watchs.ElapsedMilliseconds <= _sencond_MAX - 1)
+                if (_watchs.ElapsedMilliseconds <= _second_MAX - 1)
                 {
 
                     onTraces("ms : " + _watchs.ElapsedMilliseconds.ToString() + " count = " + _Counts.ToString());
