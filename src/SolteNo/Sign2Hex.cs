@@ -47,8 +47,7 @@ namespace SolteNo
                 coll = coll.Find(X509FindType.FindByIssuerName, issuerName, false);
             }
 
-            int colCount = coll.Count;
-            if (colCount <= 0)
+            if (coll.Count <= 0)
             {
                 errorMessage = "No match cert";
                 store.Close();
@@ -161,14 +160,9 @@ namespace SolteNo
 
             try
             {
-                SignedCms cms = null;
-
-                for (int c = 0; c < 1; c++)
-                {
-                    ContentInfo content = new ContentInfo(b);
-                    cms = new SignedCms(content);
-                    cms.ComputeSignature(signer);
-                }
+                ContentInfo content = new ContentInfo(b);
+                SignedCms cms = new SignedCms(content);
+                cms.ComputeSignature(signer);
 
                 return ByteArrayToString(cms.Encode());
             }

@@ -305,7 +305,7 @@ namespace Stubs
             head.NEWSEQ = Bytes(seq, 9);
             head.USERID = Bytes("", 20);
             head.LENGTH = new byte[] { (byte)(body.Length >> 8), (byte)body.Length };
-            return SockClientParserFunction.StructureToByteArray(head).Concat(body).Concat(new byte[] { 0x0a }).ToArray();
+            return SockClientParserFunction.StructureToByteArray(head).Concat(body).Concat(new byte[] { Head.End }).ToArray();
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace com.solnobex.BI
                     /*8*/
                     {
                         string productIdA = ProductId.Substring(0, 3);
-                        string productIdB = productIdA = ProductId.Substring(0, 3);
+                        string productIdB = ProductId.Substring(0, 3);
                         string yearA = ProductId.Substring(3, 2);
                         string yearB = ProductId.Substring(6, 2);
 
@@ -186,7 +186,7 @@ namespace com.solnobex.BI
         /// </summary>
         public static decimal getPrice(int h, int t, string OrderPrice)
         {
-            return decimal.Parse(OrderPrice.Substring(0, h) + "." + OrderPrice.Substring(h, t).ToString());
+            return decimal.Parse(OrderPrice.Substring(0, h) + "." + OrderPrice.Substring(h, t));
         }
 
         /// <summary>
@@ -377,11 +377,11 @@ namespace com.solnobex.BI
                     {
                         if (Sign == "")
                         {
-                            sPrice = Convert.ToUInt64(BitConverter.ToUInt64(Price, 0)).ToString();
+                            sPrice = BitConverter.ToUInt64(Price, 0).ToString();
                         }
                         else
                         {
-                            sPrice = Convert.ToInt64(BitConverter.ToInt64(Price, 0)).ToString();
+                            sPrice = BitConverter.ToInt64(Price, 0).ToString();
                         }
                         sPrice = sPrice.StartsWith("-") ? "-" + sPrice.Substring(1).PadLeft(TotCount, '0') : sPrice.PadLeft(TotCount, '0');
                         sPrice = sPrice.Substring(0, sPrice.Length - t) + "." + sPrice.Substring(sPrice.Length - t, t);
@@ -390,11 +390,11 @@ namespace com.solnobex.BI
                     {
                         if (Sign == "")
                         {
-                            sPrice = Convert.ToUInt64(BitConverter.ToUInt64(Price, 0)).ToString();
+                            sPrice = BitConverter.ToUInt64(Price, 0).ToString();
                         }
                         else
                         {
-                            sPrice = Convert.ToInt64(BitConverter.ToInt64(Price, 0)).ToString();
+                            sPrice = BitConverter.ToInt64(Price, 0).ToString();
                         }
                     }
                     #endregion
@@ -406,11 +406,11 @@ namespace com.solnobex.BI
                     {
                         if (Sign == "")
                         {
-                            sPrice = Convert.ToUInt32(BitConverter.ToUInt32(Price, 0)).ToString();
+                            sPrice = BitConverter.ToUInt32(Price, 0).ToString();
                         }
                         else
                         {
-                            sPrice = Convert.ToInt32(BitConverter.ToInt32(Price, 0)).ToString();
+                            sPrice = BitConverter.ToInt32(Price, 0).ToString();
                         }
                         sPrice = sPrice.StartsWith("-") ? "-" + sPrice.Substring(1).PadLeft(TotCount, '0') : sPrice.PadLeft(TotCount, '0');
                         sPrice = sPrice.Substring(0, sPrice.Length - t) + "." + sPrice.Substring(sPrice.Length - t, t);
@@ -419,11 +419,11 @@ namespace com.solnobex.BI
                     {
                         if (Sign == "")
                         {
-                            sPrice = Convert.ToUInt32(BitConverter.ToUInt32(Price, 0)).ToString();
+                            sPrice = BitConverter.ToUInt32(Price, 0).ToString();
                         }
                         else
                         {
-                            sPrice = Convert.ToInt32(BitConverter.ToInt32(Price, 0)).ToString();
+                            sPrice = BitConverter.ToInt32(Price, 0).ToString();
                         }
                     }
                     #endregion
@@ -435,11 +435,11 @@ namespace com.solnobex.BI
                     {
                         if (Sign == "")
                         {
-                            sPrice = Convert.ToUInt16(BitConverter.ToUInt16(Price, 0)).ToString();
+                            sPrice = BitConverter.ToUInt16(Price, 0).ToString();
                         }
                         else
                         {
-                            sPrice = Convert.ToInt16(BitConverter.ToInt16(Price, 0)).ToString();
+                            sPrice = BitConverter.ToInt16(Price, 0).ToString();
                         }
                         sPrice = sPrice.StartsWith("-") ? "-" + sPrice.Substring(1).PadLeft(TotCount, '0') : sPrice.PadLeft(TotCount, '0');
                         sPrice = sPrice.Substring(0, sPrice.Length - t) + "." + sPrice.Substring(sPrice.Length - t, t);
@@ -448,11 +448,11 @@ namespace com.solnobex.BI
                     {
                         if (Sign == "")
                         {
-                            sPrice = Convert.ToUInt16(BitConverter.ToUInt16(Price, 0)).ToString();
+                            sPrice = BitConverter.ToUInt16(Price, 0).ToString();
                         }
                         else
                         {
-                            sPrice = Convert.ToInt16(BitConverter.ToInt16(Price, 0)).ToString();
+                            sPrice = BitConverter.ToInt16(Price, 0).ToString();
                         }
                     }
                     #endregion
@@ -480,8 +480,7 @@ namespace com.solnobex.BI
             string BaseSource = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             while (intValue != 0)
             {
-                int oneIndex = 0;
-                oneIndex = (int)(intValue % BaseSource.Length);
+                int oneIndex = (int)(intValue % BaseSource.Length);
                 strValue = BaseSource.Substring(oneIndex, 1) + strValue;
                 intValue /= BaseSource.Length;
             }
@@ -515,8 +514,7 @@ namespace com.solnobex.BI
                 for (index = 0; index < strValue.Length; index++)
                 {
                     int oneIndex = BaseSource.IndexOf(strValue.Substring(index, 1));
-                    long baseInt = 0;
-                    baseInt = (strValue.Length - 1) - index;
+                    long baseInt = (strValue.Length - 1) - index;
                     // Weights come from Math.Pow in double, so very long strings can lose
                     // precision or overflow long.
                     baseInt = (long)Math.Pow(BaseSource.Length, baseInt);

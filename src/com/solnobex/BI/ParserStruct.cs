@@ -11,16 +11,16 @@ namespace com.solnobex.BI
         /// </summary>
         public static void ByteArrayToStructure(byte[] bytearray, ref T obj)
         {
-            int len = System.Runtime.InteropServices.Marshal.SizeOf(obj);
-            IntPtr i = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
+            int len = Marshal.SizeOf(obj);
+            IntPtr i = Marshal.AllocHGlobal(len);
             try
             {
-                System.Runtime.InteropServices.Marshal.Copy(bytearray, 0, i, len);
-                obj = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
+                Marshal.Copy(bytearray, 0, i, len);
+                obj = (T)Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+                Marshal.FreeHGlobal(i);
             }
         }
 
@@ -30,16 +30,16 @@ namespace com.solnobex.BI
         /// </summary>
         public static void ByteArrayToStructure(byte[] bytearray, int index, ref T obj)
         {
-            int len = System.Runtime.InteropServices.Marshal.SizeOf(obj);
-            IntPtr i = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
+            int len = Marshal.SizeOf(obj);
+            IntPtr i = Marshal.AllocHGlobal(len);
             try
             {
-                System.Runtime.InteropServices.Marshal.Copy(bytearray, index, i, len);
-                obj = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
+                Marshal.Copy(bytearray, index, i, len);
+                obj = (T)Marshal.PtrToStructure(i, typeof(T));        // 将内存空间转换为目标结构体 
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+                Marshal.FreeHGlobal(i);
             }
         }
     }

@@ -323,11 +323,7 @@ namespace com.solnobex.BI
             this._OrderReply.Columns["ORDERPRICE"].DefaultValue = 0;
             this._OrderReply.Columns["ORDERQTY"].DefaultValue = 0;
             this._OrderReply.Columns["MATCHQTY"].DefaultValue = 0;
-            // Column lookup by name falls back to a case-insensitive match when no exact name
-            // exists, so "NoMatchQty" sets the NOMATCHQTY default. The same holds for the
-            // mixed-case names used in the handlers. CaseSensitive, set below, governs data
-            // comparisons, not column names.
-            this._OrderReply.Columns["NoMatchQty"].DefaultValue = 0;
+            this._OrderReply.Columns["NOMATCHQTY"].DefaultValue = 0;
             this._OrderReply.Columns["DELQTY"].DefaultValue = 0;
             this._OrderReply.Columns["SEQ"].DefaultValue = "";
             this._OrderReply.Columns["BROKERID"].DefaultValue = "";
@@ -416,11 +412,11 @@ namespace com.solnobex.BI
                 // Received only reports that through Error.
                 switch (buffer[0])
                 {
-                    case 0x01:
+                    case SockClientParserFunction.SOLNOBEXSocketHead.Connecting:
                         break;
-                    case 0x13:  //啟始傳送回報
+                    case SockClientParserFunction.SOLNOBEXSocketHead.Alive:  //啟始傳送回報
                         break;
-                    case 0x02:  //連線成功
+                    case SockClientParserFunction.SOLNOBEXSocketHead.Connected:  //連線成功
                         // Keeps the first five characters of the new sequence as the prefix
                         // Combine puts before every serial. Substring throws on a shorter value
                         // and the frame is then only reported. Nothing in this class resets
@@ -428,10 +424,10 @@ namespace com.solnobex.BI
                         _seq = NewSeq.Substring(0, 5);
                         onReceivedReturn(ReceivedAcion.ReceivedConnected, new ReplyObject());
                         break;
-                    case 0x20:  // 成功委託回報
+                    case SockClientParserFunction.SOLNOBEXSocketHead.GeneralTrade:  // 成功委託回報
                         onReceivedReturn(ReceivedAcion.ReceivedOrder, ReceivedOrder(oldSeq, NewSeq, SOLNOBEXMessageTime, buffer));
                         break;
-                    case 0x40:	// 改刪價量回報
+                    case SockClientParserFunction.SOLNOBEXSocketHead.Reply:	// 改刪價量回報
                         // Exec types 4 and 5 go to the delete handler, which adjusts DELQTY. Every
                         // other type, including 0 and M, goes to the general reply handler.
                         string exectype = SockClientParserFunction.getExecType(buffer);
@@ -446,16 +442,16 @@ namespace com.solnobex.BI
                                 break;
                         }
                         break;
-                    case 0x42:  //成交回報
+                    case SockClientParserFunction.SOLNOBEXSocketHead.MatchReply:  //成交回報
                         onReceivedReturn(ReceivedAcion.ReceivedMatchReply, ReceivedMatchReply(oldSeq, NewSeq, SOLNOBEXMessageTime, buffer));
                         break;
-                    case 0x41:
+                    case SockClientParserFunction.SOLNOBEXSocketHead.ReplyError:
                         onReceivedReturn(ReceivedAcion.ReceivedErrorReply, ReceivedErrorReply(oldSeq, NewSeq, SOLNOBEXMessageTime, buffer));
                         break;
                     case 0x32: // 錯誤訊息
-                    case 0x21:  //失敗委託回報	
+                    case SockClientParserFunction.SOLNOBEXSocketHead.CATrade:  //失敗委託回報	
                         break;
-                    case 0x22:  // 類股推送
+                    case SockClientParserFunction.SOLNOBEXSocketHead.Other:  // 類股推送
                         // 0x22 frames are passed whole to ReceivedOther and nothing is added to
                         // the tables.
                         if (ReceiveOtherHandler != null)
@@ -481,7 +477,7 @@ namespace com.solnobex.BI
             try
             {
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEXHead = new SockClientParserFunction.SOLNOBEXHead();
-                SOLNOBEXHead.HEAD = new byte[] { 0x13 };
+                SOLNOBEXHead.HEAD = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.Alive };
                 // The message time is local time as HHmmssfff, nine ASCII digits.
                 SOLNOBEXHead.MESSAGETIME = ASCIIEncoding.ASCII.GetBytes(DateTime.Now.ToString("HHmmssfff"));
                 // The ack echoes the session prefix, padded to nine characters, in both sequence
@@ -495,7 +491,7 @@ namespace com.solnobex.BI
                 byte[] pobj = new byte[buff.Length + 1];
                 Array.Copy(buff, 0, pobj, 0, buff.Length);
                 // The 0x0a byte ends every outgoing frame.
-                pobj[pobj.Length - 1] = 0x0a;
+                pobj[pobj.Length - 1] = SockClientParserFunction.SOLNOBEXSocketHead.End;
                 buff = pobj;
             }
             catch (Exception e)
@@ -520,7 +516,7 @@ namespace com.solnobex.BI
                     conm += comact[tmp].PadRight(10, ' ');
                 }
                 _conm = ASCIIEncoding.ASCII.GetBytes(conm);
-                SOLNOBEXHead.HEAD = new byte[] { 0x01 };
+                SOLNOBEXHead.HEAD = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.Connecting };
                 SOLNOBEXHead.MESSAGETIME = ASCIIEncoding.ASCII.GetBytes(DateTime.Now.ToString("HHmmssfff"));
                 SOLNOBEXHead.OLDSEQ = ASCIIEncoding.ASCII.GetBytes("".PadRight(9, ' '));
                 SOLNOBEXHead.NEWSEQ = ASCIIEncoding.ASCII.GetBytes("".PadRight(9, ' '));
@@ -537,7 +533,7 @@ namespace com.solnobex.BI
                 byte[] pobj = new byte[buff.Length + _conm.Length + 1];
                 Array.Copy(buff, 0, pobj, 0, buff.Length);
                 Array.Copy(_conm, 0, pobj, buff.Length, _conm.Length);
-                pobj[pobj.Length - 1] = 0x0a;
+                pobj[pobj.Length - 1] = SockClientParserFunction.SOLNOBEXSocketHead.End;
                 buff = pobj;
             }
             catch (Exception e)
@@ -558,7 +554,7 @@ namespace com.solnobex.BI
                 // make 21 bytes.
                 conm += brokerid.PadRight(7, ' ') + act.PadRight(7, ' ') + subact.PadRight(7, ' ');
                 _conm = ASCIIEncoding.ASCII.GetBytes(conm);
-                SOLNOBEXHead.HEAD = new byte[] { 0x04 };
+                SOLNOBEXHead.HEAD = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.RegTradeAct };
                 SOLNOBEXHead.MESSAGETIME = ASCIIEncoding.ASCII.GetBytes(DateTime.Now.ToString("HHmmssfff"));
                 SOLNOBEXHead.OLDSEQ = ASCIIEncoding.ASCII.GetBytes("".PadRight(9, ' '));
                 SOLNOBEXHead.NEWSEQ = ASCIIEncoding.ASCII.GetBytes("".PadRight(9, ' '));
@@ -572,7 +568,7 @@ namespace com.solnobex.BI
                 byte[] pobj = new byte[buff.Length + _conm.Length + 1];
                 Array.Copy(buff, 0, pobj, 0, buff.Length);
                 Array.Copy(_conm, 0, pobj, buff.Length, _conm.Length);
-                pobj[pobj.Length - 1] = 0x0a;
+                pobj[pobj.Length - 1] = SockClientParserFunction.SOLNOBEXSocketHead.End;
                 buff = pobj;
             }
             catch (Exception e)
@@ -587,7 +583,7 @@ namespace com.solnobex.BI
             try
             {
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEXHead = new SockClientParserFunction.SOLNOBEXHead();
-                SOLNOBEXHead.HEAD = new byte[] { 0x02 };
+                SOLNOBEXHead.HEAD = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.Connected };
                 SOLNOBEXHead.MESSAGETIME = ASCIIEncoding.ASCII.GetBytes(DateTime.Now.ToString("HHmmssfff"));
                 // The given sequence is echoed, padded to nine characters, in both sequence
                 // fields.
@@ -599,7 +595,7 @@ namespace com.solnobex.BI
                 buff = SockClientParserFunction.StructureToByteArray(SOLNOBEXHead);
                 byte[] pobj = new byte[buff.Length + 1];
                 Array.Copy(buff, 0, pobj, 0, buff.Length);
-                pobj[pobj.Length - 1] = 0x0a;
+                pobj[pobj.Length - 1] = SockClientParserFunction.SOLNOBEXSocketHead.End;
                 buff = pobj;
             }
             catch (Exception e)
@@ -670,7 +666,7 @@ namespace com.solnobex.BI
                 seq = _seq + Function.Int2String(serial).PadLeft(4, '0');
                 SockClientParserFunction.SOLNOBEXOrder SOLNOBEXOrder = new SockClientParserFunction.SOLNOBEXOrder();
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEXHead = new SockClientParserFunction.SOLNOBEXHead();
-                SOLNOBEXHead.HEAD = new byte[] { 0x20 };
+                SOLNOBEXHead.HEAD = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.GeneralTrade };
                 SOLNOBEXHead.MESSAGETIME = ASCIIEncoding.ASCII.GetBytes(DateTime.Now.ToString("HHmmssfff"));
                 SOLNOBEXHead.OLDSEQ = ASCIIEncoding.ASCII.GetBytes(seq);
                 SOLNOBEXHead.NEWSEQ = ASCIIEncoding.ASCII.GetBytes(seq);
@@ -683,7 +679,7 @@ namespace com.solnobex.BI
 
                 SOLNOBEXOrder.Head = SOLNOBEXHead;
                 SOLNOBEXOrder.Order = Order;
-                SOLNOBEXOrder.End = new byte[] { 0x0a };
+                SOLNOBEXOrder.End = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.End };
                 // The trimmed copy is what the table, _SeqData and the caller get.
                 seq = seq.Trim();
                 lock (_OrderReply)
@@ -752,9 +748,8 @@ namespace com.solnobex.BI
                             if (_dr.Length > 0)
                             {
                                 _dr[0].BeginEdit();
-                                // "OrderStatus" resolves case-insensitively to ORDERSTATUS. The
-                                // history is reset to "1" until the reply arrives.
-                                _dr[0]["OrderStatus"] = ORDERINGDEL;
+                                // The history is reset to "1" until the reply arrives.
+                                _dr[0]["ORDERSTATUS"] = ORDERINGDEL;
                                 _dr[0]["RAWSTATUS"] = "1";
                                 _dr[0]["SOURCECODE"] = SOURCECODE;
                                 _dr[0].EndEdit();
@@ -827,7 +822,7 @@ namespace com.solnobex.BI
                 byte[] cCertSerial = ASCIIEncoding.ASCII.GetBytes(CertSerial.PadRight(8, ' '));
                 byte[] cSignature = ASCIIEncoding.ASCII.GetBytes(Signature);
                 SockClientParserFunction.SOLNOBEXHead SOLNOBEXHead = new SockClientParserFunction.SOLNOBEXHead();
-                SOLNOBEXHead.HEAD = new byte[] { 0x21 };
+                SOLNOBEXHead.HEAD = new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.CATrade };
                 SOLNOBEXHead.MESSAGETIME = ASCIIEncoding.ASCII.GetBytes(DateTime.Now.ToString("HHmmssfff"));
                 // seq is used as given, with none of the padding the other builders apply. Callers
                 // pass the full nine-character sequence from Combine.
@@ -849,7 +844,7 @@ namespace com.solnobex.BI
                 pobj.AddRange(cID);
                 pobj.AddRange(cCertSerial);
                 pobj.AddRange(cSignature);
-                pobj.AddRange(new byte[] { 0x0a });
+                pobj.AddRange(new byte[] { SockClientParserFunction.SOLNOBEXSocketHead.End });
                 buff = pobj.ToArray();
             }
             catch (Exception e)
@@ -922,7 +917,6 @@ namespace com.solnobex.BI
                 string TRADEDATE = ASCIIEncoding.ASCII.GetString(Order.TRADEDATE);
                 lock (_OrderReply)
                 {
-                    string buyType = "";
                     DataRow[] _dr;
                     DataRow dr;
                     // For a new order (exec type 0) the sequence this client assigned is tried
@@ -1201,7 +1195,6 @@ namespace com.solnobex.BI
                     }
                     if (_dr.Length > 0)
                     {
-                        string orgStatuscode = _dr[0]["STATUSCODE"].ToString();
                         {
                             _dr[0].BeginEdit();
                             _dr[0]["ORDERNO"] = ORDERNO;
@@ -1413,7 +1406,7 @@ namespace com.solnobex.BI
                             CopySrcToDesRow(ret.ReplyDr, _dr[0]);
                             if (_dr[0]["RAWSTATUS"].ToString().Contains("E") == false)
                             {
-                                if (_dr[0]["RAWSTATUS"].ToString() != "12" && _dr[0]["RawStatus"].ToString() != "2")
+                                if (_dr[0]["RAWSTATUS"].ToString() != "12" && _dr[0]["RAWSTATUS"].ToString() != "2")
                                 {
                                     // Removal rule for a finished order. The history must have no
                                     // "E" and be neither "12" nor "2", so a bare first reply never
@@ -1646,7 +1639,6 @@ namespace com.solnobex.BI
                     }
                     if (_dr.Length > 0)
                     {
-                        string orgStatuscode = _dr[0]["STATUSCODE"].ToString();
                         {
                             _dr[0].BeginEdit();
                             _dr[0]["ORDERNO"] = ORDERNO;
@@ -1870,17 +1862,15 @@ namespace com.solnobex.BI
 
                     if (_dr.Length > 0)
                     {
-                        string orgStatuscode = _dr[0]["Statuscode"].ToString();
                         {
                             _dr[0].BeginEdit();
                             _dr[0]["ORDERNO"] = ORDERNO;
                             _dr[0]["TRADEDATE"] = TRADEDATE;
-                            // MATCHQTY accumulates over every fill, with "MatchQty" resolving
-                            // case-insensitively to MATCHQTY. When ORDERQTY is known, NOMATCHQTY
+                            // MATCHQTY accumulates over every fill. When ORDERQTY is known, NOMATCHQTY
                             // becomes ORDERQTY − MATCHQTY − DELQTY clamped at 0. Example: ORDERQTY
                             // 5, MATCHQTY 1, fill 2, DELQTY 0 gives MATCHQTY 3, NOMATCHQTY 2 and
                             // the partly filled status.
-                            _dr[0]["MatchQty"] = int.Parse(_dr[0]["MATCHQTY"].ToString()) + MATCHQUNTITY;
+                            _dr[0]["MATCHQTY"] = int.Parse(_dr[0]["MATCHQTY"].ToString()) + MATCHQUNTITY;
                             if ((int)_dr[0]["ORDERQTY"] > 0)
                             {
                                 if (((int)_dr[0]["ORDERQTY"] - (int)_dr[0]["MATCHQTY"] - (int)_dr[0]["DELQTY"]) > 0)
@@ -2042,9 +2032,9 @@ namespace com.solnobex.BI
                     dr["MATCHPRICE1"] = MATCHPRICE1;
                     dr["MATCHQTY1"] = MATCHQUNTITY1;
                     dr["BS2"] = BS2;
-                    dr["productId2"] = productid2;
-                    dr["MatchPrice2"] = MATCHPRICE2;
-                    dr["MatchQty2"] = MATCHQUNTITY2;
+                    dr["PRODUCTID2"] = productid2;
+                    dr["MATCHPRICE2"] = MATCHPRICE2;
+                    dr["MATCHQTY2"] = MATCHQUNTITY2;
                     dr["NETWORKID"] = NETWORKID;
                     dr["PRODUCTKIND"] = PRODUCTKIND;
                     dr["OPENOFFSETFLAG"] = OPENOFFSETFLAG;
@@ -2145,7 +2135,6 @@ namespace com.solnobex.BI
                     }
                     if (_dr.Length > 0)
                     {
-                        string orgStatuscode = _dr[0]["STATUSCODE"].ToString();
                         {
                             _dr[0].BeginEdit();
                             _dr[0]["ORDERNO"] = ORDERNO;
@@ -2294,7 +2283,7 @@ namespace com.solnobex.BI
                             dr["BS"] = BS;
                             dr["PRODUCTID"] = COMMODITYID;
                             dr["PRODUCTKIND"] = PRODUCTKIND;
-                            dr["NoMatchQty"] = NoMatchQty;
+                            dr["NOMATCHQTY"] = NoMatchQty;
                             // DELQTY starts at 0, so it becomes before minus after, and NOMATCHQTY
                             // above takes the after value directly. Example: before 5 and after 2
                             // give DELQTY 3 and NOMATCHQTY 2.
@@ -2309,14 +2298,13 @@ namespace com.solnobex.BI
                             {
                                 //再來處理刪單
                                 dr["ORDERSTATUS"] = ORDEREDDEL;
-                                dr["Statuscode"] = ORDEREDDEL_CODE;
+                                dr["STATUSCODE"] = ORDEREDDEL_CODE;
                             }
                             dr["NETWORKID"] = NETWORKID;
-                            // Lower-case column names resolve case-insensitively to SEQ and MDATE.
-                            dr["seq"] = seq.Trim();
+                            dr["SEQ"] = seq.Trim();
                             dr["BROKERID"] = BROKERID;
                             dr["MULTIPLEKIND"] = Function.getMultipleKind(dr["PRODUCTKIND"].ToString(), COMMODITYID);
-                            dr["mdate"] = DateTime.Now.ToString(MDATE_FORMAT);
+                            dr["MDATE"] = DateTime.Now.ToString(MDATE_FORMAT);
                             dr["WEBCODE"] = WEBCODE;
                             dr["ORDERTYPE"] = ORDERTYPE;
                             dr["SOURCECODE"] = SOURCECODE;

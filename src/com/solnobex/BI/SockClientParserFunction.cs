@@ -59,8 +59,6 @@ namespace com.solnobex.BI
          
          public static string getSOLNOBEXRawDataOldSeq(byte[] buffer)
         {
-
-            int CheckSumSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
             return Encoding.ASCII.GetString(buffer, 10, 9);
         }
 
@@ -118,7 +116,7 @@ namespace com.solnobex.BI
         /// <returns></returns>
         public static BitArray BitArrayToShiftLeft(BitArray bits)
         {
-            int HeadSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
+            int HeadSize = Marshal.SizeOf(typeof(SOLNOBEXHead));
             bool target = bits[(HeadSize * 8)];
             for (int i = 1 + (HeadSize * 8); i < bits.Count - 8; i++) // -8是为为了去报检验码不一起左移
             {
@@ -135,9 +133,9 @@ namespace com.solnobex.BI
         /// <returns></returns>
         public static BitArray BitArrayToShiftRight(BitArray bits)
         {
-            int HeadSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(SockClientParserFunction.SOLNOBEXHead));
+            int HeadSize = Marshal.SizeOf(typeof(SOLNOBEXHead));
             bool target = bits[bits.Count - 9];
-            for (int i = (bits.Count - 8-2); i >= HeadSize * 8; i--) // -8是为为了去报检验码不一起右移
+            for (int i = (bits.Count - 10); i >= HeadSize * 8; i--) // -8是为为了去报检验码不一起右移
             {
                 bits[i + 1] = bits[i];
             }
@@ -150,20 +148,20 @@ namespace com.solnobex.BI
         #region  socket传输数据有关常量
         public static class SOLNOBEXSocketHead
         {
-            public const byte Connecting = (byte)(1);
-            public const byte Connected = (byte)(2);
-            public const byte RegTradeAct = (byte)(4);
-            public const byte End = (byte)(10);
-            public const byte Alive = (byte)(19);
-            public const byte GeneralTrade = (byte)(32);
-            public const byte CATrade = (byte)(33);
-            public const byte GeneralTradeForAE = (byte)(47);
-            public const byte Other = (byte)(34);
-            public const byte Reply = (byte)(64);
-            public const byte ReplyError = (byte)(65);
-            public const byte MatchReply = (byte)(66);
-            public const byte AccountSign = (byte)(80);
-            public const byte AccountUnSign = (byte)(96);
+            public const byte Connecting = 1;
+            public const byte Connected = 2;
+            public const byte RegTradeAct = 4;
+            public const byte End = 10;
+            public const byte Alive = 19;
+            public const byte GeneralTrade = 32;
+            public const byte CATrade = 33;
+            public const byte GeneralTradeForAE = 47;
+            public const byte Other = 34;
+            public const byte Reply = 64;
+            public const byte ReplyError = 65;
+            public const byte MatchReply = 66;
+            public const byte AccountSign = 80;
+            public const byte AccountUnSign = 96;
         }
         #endregion
         #region 在DDSGW01中规范好了的结构体和对象摘录

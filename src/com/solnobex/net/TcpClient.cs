@@ -131,7 +131,7 @@ namespace com.solnobex.net
                 onDisconnected(this);
                 if (_Socket.Connected)
                 {
-                    if (_Socket.Connected) _Socket.Shutdown(SocketShutdown.Both);
+                    _Socket.Shutdown(SocketShutdown.Both);
                     _Socket.Disconnect(true);
                 }
             }
@@ -200,7 +200,7 @@ namespace com.solnobex.net
                 }
                 else
                 {
-                    IAsyncResult asynConnect = _Socket.BeginConnect(host, port, new AsyncCallback(Connect_Callback), null);  
+                    _Socket.BeginConnect(host, port, new AsyncCallback(Connect_Callback), null);  
                 }
             }
             catch (Exception ex)
@@ -316,7 +316,7 @@ namespace com.solnobex.net
                         sex.SocketErrorCode == SocketError.NoBufferSpaceAvailable)
                     { 
                         //busy try again
-                        System.Threading.Thread.Sleep(1000);
+                        Thread.Sleep(1000);
                         
 
                     }
@@ -396,7 +396,7 @@ namespace com.solnobex.net
                         sex.SocketErrorCode == SocketError.NoBufferSpaceAvailable)
                      {
                         //busy try again
-                         System.Threading.Thread.Sleep(60);
+                         Thread.Sleep(60);
                          _Socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(Send_Callback), item);
                      }
                      else                    
@@ -419,8 +419,7 @@ namespace com.solnobex.net
         {
             try
             {
-                int bytes = 0;
-                bytes = _Socket.EndSend(ar);
+                int bytes = _Socket.EndSend(ar);
                 
                 if (bytes == 0)
                 {
@@ -445,7 +444,7 @@ namespace com.solnobex.net
                             sex.SocketErrorCode == SocketError.IOPending ||
                             sex.SocketErrorCode == SocketError.NoBufferSpaceAvailable)
                             //busy try again
-                          System.Threading.Thread.Sleep(60);
+                          Thread.Sleep(60);
                           else
                             throw sex;
                         }
@@ -503,9 +502,9 @@ namespace com.solnobex.net
         }
         private void onExceptionForError(Exception ex)
         {
-            if (ex is System.Net.Sockets.SocketException)
+            if (ex is SocketException)
             {
-                System.Net.Sockets.SocketException sex = ex as System.Net.Sockets.SocketException;
+                SocketException sex = ex as SocketException;
                 onError(this, sex.StackTrace + sex.Message);
             }
             else

@@ -60,7 +60,7 @@ namespace com.solnobex.nets
             {
                 this._Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 this._iep = new IPEndPoint(IPAddress.Parse(Host), port);
-                this._ep = (EndPoint)_iep;
+                this._ep = _iep;
                 // Binding fixes the local address and port. Open must succeed before any send,
                 // receive or multicast call, because those all use the socket created here.
                 this._Socket.Bind(this._iep);
@@ -295,8 +295,7 @@ namespace com.solnobex.nets
                 // 本机名
                 string strName = Dns.GetHostName();
                 // 获取指定主机的IP地址信息
-                IPHostEntry localhost = new IPHostEntry();
-                localhost = Dns.GetHostByName(strName);
+                IPHostEntry localhost = Dns.GetHostByName(strName);
                 int addrNum = 0;
                 object localInf = _Socket.GetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface);
                 // The option value is the interface's address in network byte order, the form the
@@ -311,8 +310,7 @@ namespace com.solnobex.nets
                 string strName = Dns.GetHostName();
 
                 // 获取指定主机的IP地址信息
-                IPHostEntry localhost = new IPHostEntry();
-                localhost = Dns.GetHostByName(strName);
+                IPHostEntry localhost = Dns.GetHostByName(strName);
 
                 // 根据本机IP数目设置索引值
                 int addrNum = 0;
@@ -322,7 +320,7 @@ namespace com.solnobex.nets
                 {
                     foreach (IPAddress localAddress in localhost.AddressList)
                     {
-                        if (localAddress.Equals(System.Net.IPAddress.Parse(value)))
+                        if (localAddress.Equals(IPAddress.Parse(value)))
                             break;
                         addrNum++;
                     }
