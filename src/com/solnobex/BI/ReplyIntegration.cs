@@ -1818,7 +1818,6 @@ namespace com.solnobex.BI
                 // the fill.
                 MATCHTIME = MATCHTIME.Substring(0, 2) + ":" + MATCHTIME.Substring(2, 2) + ":" + MATCHTIME.Substring(4, 2);
                 string KIND = ASCIIEncoding.ASCII.GetString(MatchReply.ORDERKIND);
-                string SOURCECODE = "";
                 seq = seq.Trim();
 
                 lock (_OrderReply)
@@ -2090,7 +2089,6 @@ namespace com.solnobex.BI
                 string ORDERTIME = ASCIIEncoding.ASCII.GetString(Reply.ORDERTIME);
                 string WEBCODE = ASCIIEncoding.ASCII.GetString(Reply.WEBCODE);
                 string SOURCECODE = ASCIIEncoding.ASCII.GetString(Reply.SOURCECODE);
-                string STATUSCODE = "";
                 ORDERTIME = ORDERTIME.Substring(0, 2) + ":" + ORDERTIME.Substring(2, 2) + ":" + ORDERTIME.Substring(4, 2);
                 string KIND = ASCIIEncoding.ASCII.GetString(Reply.ORDERKIND);
                 seq = seq.Trim();

@@ -284,7 +284,7 @@ namespace com.solnobex.net
                             {
                                 Array.Copy(_ReceiveBuffer, MsgHead, revMsg, 0, 50 + len + 1);
                             }
-                            catch (Exception exsArr)
+                            catch (Exception)
                             {
                             }
 

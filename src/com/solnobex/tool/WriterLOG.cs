@@ -67,11 +67,10 @@ namespace com.solnobex.tool
                 sw_Log.Flush();
                 
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 // If the file cannot be opened, sw_Log stays null and later writes are dropped by
                 // the catch in WriteEntryData.
-                string w = Ex.ToString();
             }
         }
         
@@ -89,10 +88,8 @@ namespace com.solnobex.tool
                     sw_Log.Dispose();
                 }
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
-
-                string W = Ex.ToString();
             }
         }
         //主要寫檔功能
@@ -106,9 +103,8 @@ namespace com.solnobex.tool
                 sw_Log.WriteLine(DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff") + " 4.0.0.0-->:" + LSTR_LogData);
                 sw_Log.Flush();
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
-                string W = Ex.ToString();
             }
         }
         private StreamWriter sw_Log;
